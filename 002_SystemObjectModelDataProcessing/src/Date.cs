@@ -2062,11 +2062,11 @@ namespace System.ObjectModel.DataProcessing
             DateTimeFormatInfo formatInfo = ResolveDateTimeFormatInfo(provider);
             if (DateTime.TryParseExact(value, UpdatePattern(format, formatInfo, DateTimeKind.YearMonth), provider, style, out date))
             {
-                return new Date(date);
+                return new Date(date.Year, date.Month);
             }
             if (DateTime.TryParseExact(value, UpdatePattern(format, formatInfo, DateTimeKind.Year), provider, style, out date))
             {
-                return new Date(date);
+                return new Date(date.Year);
             }
 
             var formatNodes = InternalParse(format, formatInfo).ToArray();
@@ -2101,7 +2101,7 @@ namespace System.ObjectModel.DataProcessing
                                 }
                                 if (x < node.Value.Length && !forced) return null;
                                 y = int.Parse(yb.ToString());
-                                c = (char)reader.Read();
+                                if (x == node.Value.Length) c = (char)reader.Read();
                                 break;
                             }
                             if (!char.IsWhiteSpace(c))
@@ -2138,7 +2138,7 @@ namespace System.ObjectModel.DataProcessing
                                     if (x < node.Value.Length && !forced) return null;
                                     m = int.Parse(nb.ToString());
                                     if (m == 0 && (node.Kind & DateTimePartKind.Nullable) != DateTimePartKind.Nullable) return null;
-                                    c = (char)reader.Read();
+                                    if (x == node.Value.Length) c = (char)reader.Read();
                                     done = true;
                                     break;
                                 }
@@ -2184,7 +2184,7 @@ namespace System.ObjectModel.DataProcessing
                                 if (x < node.Value.Length && !forced) return null;
                                 d = int.Parse(db.ToString());
                                 if (d == 0 && (node.Kind & DateTimePartKind.Nullable) != DateTimePartKind.Nullable) return null;
-                                c = (char)reader.Read();
+                                if (x == node.Value.Length) c = (char)reader.Read();
                                 break;
                             }
                             if (!char.IsWhiteSpace(c))

@@ -1,0 +1,10 @@
+namespace System.ObjectModel.DataProcessing
+{
+    /// <summary>
+    /// Объект, несущий произвольные пользовательские данные
+    /// </summary>
+    public interface ITagged
+    {
+        object Tag { get; set; }
+    }
+}
