@@ -41,6 +41,7 @@ namespace System.ObjectModel.DataProcessing.UI
             CommandManager.RegisterClassCommandBinding(typeof(DataGrid), new CommandBinding(CancelEditCommand, new ExecutedRoutedEventHandler(OnExecutedCancelEdit), new CanExecuteRoutedEventHandler(OnCanExecuteCancelEdit)));
             CommandManager.RegisterClassCommandBinding(typeof(DataGrid), new CommandBinding(OpenEllipsisCommand, new ExecutedRoutedEventHandler(OnExecutedOpenEllipsis), new CanExecuteRoutedEventHandler(OnCanExecuteOpenEllipsis)));
             CommandManager.RegisterClassCommandBinding(typeof(DataGrid), new CommandBinding(BeginOrCommitEditCommand, new ExecutedRoutedEventHandler(OnExecutedBeginOrCommitEdit), new CanExecuteRoutedEventHandler(OnCanExecuteBeginOrCommitEdit)));
+            CommandManager.RegisterClassCommandBinding(typeof(DataGrid), new CommandBinding(SelectCommand, new ExecutedRoutedEventHandler(OnExecutedSelect), new CanExecuteRoutedEventHandler(OnCanExecuteSelect)));
         }
 
         private static void OnCanExecuteCancelEdit(object sender, CanExecuteRoutedEventArgs e) { ((DataGrid)sender).OnCanExecuteCancelEdit(e); }

@@ -648,6 +648,9 @@ namespace System.ObjectModel.DataProcessing.UI {
         }
 
         public void Select() {
+            if (Owner != null) {
+                Owner.Select(RowIndex, ColumnIndex);
+            }
         }
 
         private class RefCountedBooleanInverter : IDisposable {

@@ -86,7 +86,7 @@ namespace System.ObjectModel.DataProcessing.UI
                     IValueConverter converter = null;
                     if (Data.IsNumericBindedProperty || Data.Value is decimal || Data.Value is double)
                     {
-                        converter = new DecimalConverter(Data.StringFormat);
+                        converter = new System.ObjectModel.DataProcessing.Converters.DecimalConverter(Data.StringFormat);
                         DataGrid.SetBinding(textBlock, TextBlock.TextProperty, Data, DataGridCell.ValueProperty, BindingMode.OneWay, converter, Data.StringFormat);
                     }
                     else
@@ -121,7 +121,7 @@ namespace System.ObjectModel.DataProcessing.UI
             if (Data.IsNumericBindedProperty)
             {
                 textBox.SetDigitInputCorrector(typeof(decimal));
-                converter = new DecimalConverter(Data.StringFormat);
+                converter = new System.ObjectModel.DataProcessing.Converters.DecimalConverter(Data.StringFormat);
                 DataGrid.SetBinding(textBox, TextBox.TextProperty, Data, DataGridCell.ValueProperty, BindingMode.TwoWay, converter);
             }
             else

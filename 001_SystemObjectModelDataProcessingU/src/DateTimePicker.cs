@@ -17,7 +17,6 @@ using System.Windows.Markup;
 namespace System.ObjectModel.DataProcessing.UI
 {
     using Xceed.Wpf.Toolkit;
-    using Microsoft.Windows.Controls;
     using Shared.Alert;
     public class DateTimePicker : System.Windows.Controls.Control
     {
@@ -142,8 +141,8 @@ namespace System.ObjectModel.DataProcessing.UI
             // The placeholder comes from StringFormat through ToPlaceHolderString, with
             // underscores turned into zeros. Here it is only stored; OnPropertyChanged also
             // applies it as the mask.
-            this.PlaceHolderString = this.StringFormat != null ? this.StringFormat.Trim()
-                .ToPlaceHolderString().Replace("_", "0") : null;
+            this.PlaceHolderString = this.StringFormat != null ? Date.ToPlaceHolderString(this.StringFormat.Trim())
+                .Replace("_", "0") : null;
 
             if (PART_TextBox != null)
             {
@@ -223,8 +222,8 @@ namespace System.ObjectModel.DataProcessing.UI
             base.OnPropertyChanged(e);
             if (object.ReferenceEquals(e.Property, StringFormatProperty))
             {
-                this.PlaceHolderString = this.StringFormat != null ? this.StringFormat.Trim()
-                    .ToPlaceHolderString().Replace("_", "0") : null;
+                this.PlaceHolderString = this.StringFormat != null ? Date.ToPlaceHolderString(this.StringFormat.Trim())
+                    .Replace("_", "0") : null;
                 if (PART_TextBox != null)
                 {
                     PART_TextBox.Mask = PlaceHolderString;

@@ -28,7 +28,7 @@ namespace System.ObjectModel.DataProcessing.UI.Behaviors
         {
             int wordCount = 0;
             char currChar;
-            char prevChar = '\0';
+            char prevChar = ' ';
 
             for (int i = 0; i < text.Length; i++)
             {
@@ -51,7 +51,7 @@ namespace System.ObjectModel.DataProcessing.UI.Behaviors
         {
             int wordIndex = 0;
             char currChar;
-            char prevChar = '\0';
+            char prevChar = ' ';
             int i = 0;
             int actualLength = text.Length;
             if (caretIndex < text.Length)
@@ -91,7 +91,7 @@ namespace System.ObjectModel.DataProcessing.UI.Behaviors
                 return null;
             int actualIndex = 0;
             char currChar;
-            char prevChar = '\0';
+            char prevChar = ' ';
             int i = 0;
             StringBuilder word = new StringBuilder();
 

@@ -1,0 +1,4 @@
+namespace System.ObjectModel.DataProcessing.UI
+{
+    public delegate void DataGridCellEventHandler(object sender, DataGridCellEventArgs e);
+}
