@@ -1,13 +1,13 @@
 /*
  * Stand-in for Xceed.Wpf.Toolkit's MaskedTextBox, which is not served here: a TextBox whose text
- * is kept to its Mask (MaskedTextProvider's mask language, read in the invariant culture so that
- * '.' and '/' stay as written), unfilled places shown as '_'. Typing
- * fills the next free place, Back and Delete empty places, and any other text that is set or
- * pasted is read into the mask or refused.
+ * is kept to its Mask (MaskedTextProvider's mask language, read in the current UI culture, so '/'
+ * is that culture's date separator, while '.' and ',' stay as written), unfilled places shown as
+ * '_'. Typing fills the next free place, Back and Delete empty places, and any other text that
+ * is set or pasted is read into the mask or refused.
  */
 using System;
 using System.ComponentModel;
-using System.Globalization;
+using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -32,7 +32,7 @@ namespace Xceed.Wpf.Toolkit
         {
             var box = (MaskedTextBox)d;
             var mask = e.NewValue as string;
-            box.provider = string.IsNullOrEmpty(mask) ? null : new MaskedTextProvider(mask, CultureInfo.InvariantCulture) { PromptChar = '_' };
+            box.provider = string.IsNullOrEmpty(mask) ? null : new MaskedTextProvider(mask.Replace(".", "\\.").Replace(",", "\\,"), Thread.CurrentThread.CurrentUICulture) { PromptChar = '_' };
             box.Show(box.provider, 0);
         }
 
