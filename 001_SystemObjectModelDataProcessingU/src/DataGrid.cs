@@ -325,6 +325,12 @@ namespace System.ObjectModel.DataProcessing.UI
                     {
                         cd.UpdateWidth(this);
                     }
+                    if (PART_Grid != null)
+                    {
+                        var cd2 = new ColumnDefinition();
+                        SetBinding(cd2, ColumnDefinition.WidthProperty, cd, DataGridColumnDefinition.WidthProperty);
+                        PART_Grid.ColumnDefinitions.Add(cd2);
+                    }
                 }
             }
         }
