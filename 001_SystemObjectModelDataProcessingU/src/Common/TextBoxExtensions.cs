@@ -15,11 +15,6 @@ namespace System.ObjectModel.DataProcessing.UI.Common
     {
         public static void SetDigitInputCorrector(this TextBox textBox, Type type)
         {
-            if (textBox == null)
-                throw new ArgumentNullException("textBox");
-            if (type == null)
-                throw new ArgumentNullException("type");
-
             type = Nullable.GetUnderlyingType(type) ?? type;
             textBox.PreviewTextInput += (sender, e) => e.Handled = !IsNumberText(GetTextWith(textBox, e.Text), type);
             DataObject.AddPastingHandler(textBox, (sender, e) =>
