@@ -175,6 +175,8 @@ namespace System.ObjectModel.DataProcessing.Tests
             var date = Date.Parse("2024-5-7", "yyyy-NN-nn", Ru, DateTimeStyles.None, true);
             Assert.Equal(new Date(2024, 5, 7), date);
             Assert.Equal(7, date.Day);
+            Assert.Equal(new Date(2024, 5, 7), Date.Parse("7.5.2024", "nn.NN.yyyy", Ru, DateTimeStyles.None, true));
+            Assert.Equal(new Date(24, 5, 7), Date.Parse("24-5-7", "yyyy-NN-nn", Ru, DateTimeStyles.None, true));
         }
 
         [Fact]

@@ -721,7 +721,9 @@ namespace System.ObjectModel.DataProcessing.UI
                 if (e.OldFocus is DataGridCellPresenter ||
                     ReferenceEquals(e.OldFocus, FocusedItemPresenter.ActiveObject))
                 {
-                    if (!ReferenceEquals(e.NewFocus, FocusedItemPresenter.ActiveObject))
+                    if (!ReferenceEquals(e.NewFocus, FocusedItemPresenter.ActiveObject) &&
+                        !(e.NewFocus is Visual && FocusedItemPresenter.ActiveObject != null &&
+                          FocusedItemPresenter.ActiveObject.IsAncestorOf((Visual)e.NewFocus)))
                     {
                         if (FocusedItemPresenter != null)
                         {

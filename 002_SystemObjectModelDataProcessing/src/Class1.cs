@@ -222,6 +222,7 @@ namespace System.ObjectModel.DataProcessing.Converters
                         case Brightness.L40: clr = System.Windows.Media.Color.Multiply(color, 1.4f); break;
                         case Brightness.L50: clr = System.Windows.Media.Color.Multiply(color, 1.5f); break;
                         case Brightness.L60: clr = System.Windows.Media.Color.Multiply(color, 1.6f); break;
+                        case Brightness.L70: clr = System.Windows.Media.Color.Multiply(color, 1.7f); break;
                         case Brightness.L80: clr = System.Windows.Media.Color.Multiply(color, 1.8f); break;
                         case Brightness.L100: clr = System.Windows.Media.Color.Multiply(color, 2f); break;
 
@@ -232,6 +233,7 @@ namespace System.ObjectModel.DataProcessing.Converters
                         case Brightness.D60: clr = System.Windows.Media.Color.Multiply(color, 0.6f); break;
                         case Brightness.D70: clr = System.Windows.Media.Color.Multiply(color, 0.7f); break;
                         case Brightness.D80: clr = System.Windows.Media.Color.Multiply(color, 0.8f); break;
+                        case Brightness.D90: clr = System.Windows.Media.Color.Multiply(color, 0.9f); break;
 
                         default:
                             break;
@@ -536,7 +538,7 @@ namespace System.ObjectModel.DataProcessing.Converters
                                                                object parameter,
                                                                System.Globalization.CultureInfo culture)
         {
-            if (value is decimal && targetType == typeof(decimal))
+            if (value is decimal && (targetType == typeof(decimal) || targetType == typeof(decimal?)))
             {
                 return ((IValueConverter<decimal, decimal>)this).ConvertBack((decimal)value, parameter, culture);
             }
@@ -544,7 +546,7 @@ namespace System.ObjectModel.DataProcessing.Converters
             {
                 return ((IValueConverter<string, decimal>)this).ConvertBack((decimal)value, parameter, culture);
             }
-            else if (value is string && targetType == typeof(decimal))
+            else if (value is string && (targetType == typeof(decimal) || targetType == typeof(decimal?)))
             {
                 return ((IValueConverter<decimal, string>)this).ConvertBack((string)value, parameter, culture);
             }

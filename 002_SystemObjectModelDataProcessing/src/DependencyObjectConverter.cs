@@ -35,13 +35,13 @@ namespace System.ObjectModel.DataProcessing
 
         protected override ICollection<Attribute> GetAttributes(MemberInfo mi, ICollection<Attribute> attributes)
         {
-            if (Object.ReferenceEquals(mi, DependencyObjectTypePropertyInfo))
+            if (mi.HasSameMetadataDefinitionAs(DependencyObjectTypePropertyInfo))
                 attributes.Add(BrowsableAttribute.No);
 
-            if (Object.ReferenceEquals(mi, IsSealedPropertyInfo))
+            if (mi.HasSameMetadataDefinitionAs(IsSealedPropertyInfo))
                 attributes.Add(BrowsableAttribute.No);
 
-            if (Object.ReferenceEquals(mi, DispatcherPropertyInfo))
+            if (mi.HasSameMetadataDefinitionAs(DispatcherPropertyInfo))
                 attributes.Add(BrowsableAttribute.No);
 
             return base.GetAttributes(mi, attributes);

@@ -20,7 +20,6 @@ namespace Xceed.Wpf.Toolkit
             DependencyProperty.Register("Mask", typeof(string), typeof(MaskedTextBox), new FrameworkPropertyMetadata(null, OnMaskChanged));
 
         private MaskedTextProvider provider;
-        private bool updating;
 
         public string Mask
         {
@@ -78,7 +77,9 @@ namespace Xceed.Wpf.Toolkit
 
         protected override void OnTextChanged(TextChangedEventArgs e)
         {
-            if (provider != null && !updating)
+            // Text that differs from the mask's display, even when set from a handler of the box's
+            // own change (a reset to null), is read into the mask again.
+            if (provider != null && Text != provider.ToDisplayString())
             {
                 var edited = (MaskedTextProvider)provider.Clone();
                 edited.Clear();
@@ -91,15 +92,7 @@ namespace Xceed.Wpf.Toolkit
         {
             if (shown != null)
                 provider = shown;
-            updating = true;
-            try
-            {
-                Text = shown != null ? shown.ToDisplayString() : Text;
-            }
-            finally
-            {
-                updating = false;
-            }
+            Text = shown != null ? shown.ToDisplayString() : Text;
             CaretIndex = Math.Min(caretIndex, Text.Length);
         }
     }
