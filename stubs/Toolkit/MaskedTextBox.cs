@@ -91,8 +91,10 @@ namespace Xceed.Wpf.Toolkit
         private void Show(MaskedTextProvider shown, int caretIndex)
         {
             if (shown != null)
+            {
                 provider = shown;
-            Text = shown != null ? shown.ToDisplayString() : Text;
+                Text = shown.ToDisplayString();
+            }
             CaretIndex = Math.Min(caretIndex, Text.Length);
         }
     }
