@@ -87,6 +87,11 @@ namespace System.ObjectModel.DataProcessing.Tests
             Assert.Equal(Tuple.Create(DataGridCellValidatorState.Error, "Error converting"), states[0]);
             Assert.Equal(Tuple.Create(DataGridCellValidatorState.Error, "Error converting"), states[1]);
             Assert.Equal(Tuple.Create(DataGridCellValidatorState.Valid, "present"), states[2]);
+
+            // Null is no int, but it is an object: the object rule runs and judges it.
+            states = validator.Validate(null);
+            Assert.Equal(Tuple.Create(DataGridCellValidatorState.Error, "Error converting"), states[0]);
+            Assert.Equal(Tuple.Create(DataGridCellValidatorState.Error, "present"), states[2]);
             Assert.Empty(((IDataGridCellValidator)new DataGridCellValidator<int>()).Validate(1));
         }
     }

@@ -18,7 +18,7 @@ namespace System.ObjectModel.DataProcessing.UI
     [TemplatePart(Name = "PART_ColumnHeadersPresenter", Type = typeof(DataGridColumnHeadersPresenter))]
     [TemplatePart(Name = "PART_ItemsPresenterScrollViewer", Type = typeof(ScrollViewer))]
     [TemplatePart(Name = "PART_VerticalScrollBar", Type = typeof(ScrollBar))]
-    [TemplatePart(Name = "PART_VerticalScrollBar", Type = typeof(ScrollBar))]
+    [TemplatePart(Name = "PART_HorizontalScrollBar", Type = typeof(ScrollBar))]
     public class DataGrid : MultiSelector
     {
         static DataGrid()
@@ -257,9 +257,9 @@ namespace System.ObjectModel.DataProcessing.UI
             if (e.Action == NotifyCollectionChangedAction.Add)
             {
                 int row = e.NewStartingIndex;
-                RowDefinitions[row].Index = row;
                 foreach (ObservableCollection2<DataGridCell> rc in e.NewItems)
                 {
+                    RowDefinitions[row].Index = row;
                     rc.Tag = row;
                     rc.CollectionChanged += Row_CollectionChanged;
                     row++;
@@ -290,6 +290,7 @@ namespace System.ObjectModel.DataProcessing.UI
                             Grid.SetRow(cell.Presenter, cell.RowIndex);
                             Grid.SetColumn(cell.Presenter, cell.ColumnIndex);
                             Grid.SetColumnSpan(cell.Presenter, cell.ColumnSpan);
+                            Grid.SetRowSpan(cell.Presenter, cell.RowSpan);
                             PART_Grid.InvalidateMeasure();
                         }
                     }
@@ -438,6 +439,9 @@ namespace System.ObjectModel.DataProcessing.UI
                     SetBinding(
                         rd2, RowDefinition.HeightProperty,
                         rd, DataGridRowDefinition.HeightProperty);
+                    SetBinding(
+                        rd2, RowDefinition.MinHeightProperty,
+                        rd, DataGridRowDefinition.MinHeightProperty);
                     PART_Grid.RowDefinitions.Add(rd2);
                 }
             }
@@ -463,7 +467,10 @@ namespace System.ObjectModel.DataProcessing.UI
             if (ReferenceEquals(sender, PART_VerticalScrollBar))
             {
                 PART_ItemsPresenterScrollViewer.ScrollToVerticalOffset(e.NewValue);
-                PART_RowHeadersPresenterScrollViewer.ScrollToVerticalOffset(e.NewValue);
+                if (PART_RowHeadersPresenterScrollViewer != null)
+                {
+                    PART_RowHeadersPresenterScrollViewer.ScrollToVerticalOffset(e.NewValue);
+                }
                 DataGrid.SetBinding(
                     PART_VerticalScrollBar, RangeBase.ValueProperty,
                     PART_ItemsPresenterScrollViewer, ScrollViewer.VerticalOffsetProperty,
@@ -776,6 +783,7 @@ namespace System.ObjectModel.DataProcessing.UI
         public void ClearContent()
         {
             LastTabStopIndex = 0;
+            FocusedItemPresenter = null;
             Data = new ObservableCollection2<ObservableCollection2<DataGridCell>>();
             RowDefinitions.Clear();
             if (PART_Grid != null)
@@ -791,6 +799,8 @@ namespace System.ObjectModel.DataProcessing.UI
 
         public void Select(int row, int col)
         {
+            if (RowCount == 0 || PART_Grid == null || ColumnCount == 0)
+                return;
             row = Math.Min(row, RowCount - 1);
             col = Math.Min(col, ColumnCount - 1);
 

@@ -450,21 +450,25 @@ namespace System.ObjectModel.DataProcessing.UI {
         protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e) {
             if (PropertyChangedEnabled.Current) {
                 if (Object.ReferenceEquals(e.Property, DataGridCell.ColumnSpanProperty)) {
-                    if (ColumnSpan > 1 && Owner != null) {
-                        for (int index = 1; index < ColumnSpan; index++) {
-                            Owner[RowIndex, ColumnIndex + index].Visibility = Visibility.Collapsed;
+                    if (Owner != null) {
+                        for (int index = 1; index < Math.Max(ColumnSpan, (int)e.OldValue); index++) {
+                            Owner[RowIndex, ColumnIndex + index].Visibility = index < ColumnSpan ? Visibility.Collapsed : Visibility.Visible;
                         }
                     }
-                    Grid.SetColumnSpan(Presenter, ColumnSpan);
+                    if (Presenter != null) {
+                        Grid.SetColumnSpan(Presenter, ColumnSpan);
+                    }
                 }
                 else
                     if (Object.ReferenceEquals(e.Property, DataGridCell.RowSpanProperty)) {
-                        if (RowSpan > 1 && Owner != null) {
-                            for (int index = 1; index < RowSpan; index++) {
-                                Owner[RowIndex + index, ColumnIndex].Visibility = Visibility.Collapsed;
+                        if (Owner != null) {
+                            for (int index = 1; index < Math.Max(RowSpan, (int)e.OldValue); index++) {
+                                Owner[RowIndex + index, ColumnIndex].Visibility = index < RowSpan ? Visibility.Collapsed : Visibility.Visible;
                             }
                         }
-                        Grid.SetRowSpan(Presenter, RowSpan);
+                        if (Presenter != null) {
+                            Grid.SetRowSpan(Presenter, RowSpan);
+                        }
                     }
                     else
                         if (Owner != null) {
@@ -576,6 +580,7 @@ namespace System.ObjectModel.DataProcessing.UI {
                 valueConverter = new System.ObjectModel.DataProcessing.Converters.DecimalConverter();
                 using (PropertyChangedEnabled.Enter()) {
                     FormatKind = DataGridCellFormatKind.Number;
+                    StringFormat = "N";
                 }
             }
             Binding binding;

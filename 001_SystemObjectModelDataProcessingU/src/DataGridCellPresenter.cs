@@ -202,6 +202,7 @@ namespace System.ObjectModel.DataProcessing.UI
 
                 if (Data != null)
                 {
+                    Data.PropertyChanged -= OnPropertyChanged;
                     Data.PropertyChanged += OnPropertyChanged;
                     if (Data.Value is TextBlock)
                     {

@@ -258,11 +258,11 @@ namespace System.ObjectModel.DataProcessing.UI
         {
             add
             {
-                base.AddHandler(TextBoxBase.TextChangedEvent, value);
+                base.AddHandler(DataGridCellTextBox.TextChangedEvent, value);
             }
             remove
             {
-                base.RemoveHandler(TextBoxBase.TextChangedEvent, value);
+                base.RemoveHandler(DataGridCellTextBox.TextChangedEvent, value);
             }
         }
         public override void OnApplyTemplate()
@@ -358,7 +358,7 @@ namespace System.ObjectModel.DataProcessing.UI
         }
         private void RaiseTextChangedEvent(TextChangedEventArgs e)
         {
-            RaiseEvent(e);
+            RaiseEvent(new TextChangedEventArgs(DataGridCellTextBox.TextChangedEvent, e.UndoAction, e.Changes));
         }
         private void OnTextChanged(object sender, TextChangedEventArgs e)
         {

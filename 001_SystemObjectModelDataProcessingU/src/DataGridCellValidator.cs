@@ -53,7 +53,7 @@ namespace System.ObjectModel.DataProcessing.UI
         Tuple<DataGridCellValidatorState, string>[] IDataGridCellValidator.Validate(object value)   
         {
             List<Tuple<DataGridCellValidatorState, string>> validatorInfos = new List<Tuple<DataGridCellValidatorState, string>>();
-            if (value is T)
+            if (value is T || (value == null && default(T) == null))
             {
                 if (this.Predicate != null)
                 {

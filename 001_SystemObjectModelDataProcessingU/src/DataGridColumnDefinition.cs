@@ -20,8 +20,8 @@ namespace System.ObjectModel.DataProcessing.UI
 
         public Style HeaderContainerStyle
         {
-            get { return (Style)GetValue(GridViewColumn.HeaderContainerStyleProperty); }
-            set { SetValue(GridViewColumn.HeaderContainerStyleProperty, value); }
+            get { return (Style)GetValue(HeaderContainerStyleProperty); }
+            set { SetValue(HeaderContainerStyleProperty, value); }
         }
 
         public object Header
@@ -61,7 +61,7 @@ namespace System.ObjectModel.DataProcessing.UI
             if (ReferenceEquals(e.Property, DataGridColumnDefinition.HeaderProperty) && Header != null)
             {
                 var element = Header as FrameworkElement;
-                if (element != null && element.IsInitialized)
+                if (element != null && element.IsLoaded)
                 {
                     this.Width = new GridLength(element.ActualWidth);
                 }

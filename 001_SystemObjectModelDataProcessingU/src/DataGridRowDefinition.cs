@@ -26,7 +26,7 @@ namespace System.ObjectModel.DataProcessing.UI
     public class DataGridRowDefinition : System.Windows.DependencyObject, INotifyPropertyChanged, ITagged
     {
         #region ActualHeight
-        private static readonly DependencyPropertyKey ActualHeightPropertyKey = DependencyProperty.RegisterReadOnly("ActualHeight", typeof(double), typeof(DataGridColumnDefinition),
+        private static readonly DependencyPropertyKey ActualHeightPropertyKey = DependencyProperty.RegisterReadOnly("ActualHeight", typeof(double), typeof(DataGridRowDefinition),
                                new FrameworkPropertyMetadata((double)0x00));
         public static readonly DependencyProperty ActualHeightProperty = DataGridRowDefinition.ActualHeightPropertyKey.DependencyProperty;
         /// <summary>
@@ -59,7 +59,7 @@ namespace System.ObjectModel.DataProcessing.UI
         /// drag replaces it with a fixed pixel length.
         /// </summary>
         public static readonly DependencyProperty HeightProperty =
-        DependencyProperty.Register("Height", typeof(GridLength), typeof(DataGridColumnDefinition),
+        DependencyProperty.Register("Height", typeof(GridLength), typeof(DataGridRowDefinition),
             new FrameworkPropertyMetadata(GridLength.Auto));
 
         [System.ComponentModel.TypeConverter(typeof(System.Windows.GridLengthConverter))]
@@ -74,7 +74,7 @@ namespace System.ObjectModel.DataProcessing.UI
         /// Defaults to 20 and is also the floor the row header applies while dragging.
         /// </summary>
         public static readonly DependencyProperty MinHeightProperty =
-        DependencyProperty.Register("MinHeight", typeof(Double), typeof(DataGridColumnDefinition), new FrameworkPropertyMetadata(20d));
+        DependencyProperty.Register("MinHeight", typeof(Double), typeof(DataGridRowDefinition), new FrameworkPropertyMetadata(20d));
 
         public double MinHeight
         {
@@ -87,7 +87,7 @@ namespace System.ObjectModel.DataProcessing.UI
         /// Shown in the row header's content presenter through a one-way binding.
         /// </summary>
         public static readonly DependencyProperty ContentProperty =
-            DP.Register("Content", typeof(object), typeof(DataGridColumnDefinition), new FrameworkPropertyMetadata(null));
+            DP.Register("Content", typeof(object), typeof(DataGridRowDefinition), new FrameworkPropertyMetadata(null));
 
         public object Content
         {
@@ -114,7 +114,7 @@ namespace System.ObjectModel.DataProcessing.UI
         /// re-layout of the row; ActualHeight and the row header read it.
         /// </summary>
         internal static readonly DependencyProperty DataGridRowActualHeightProperty =
-        DependencyProperty.Register("DataGridRowActualHeight", typeof(Double), typeof(DataGridColumnDefinition), new FrameworkPropertyMetadata(0d));
+        DependencyProperty.Register("DataGridRowActualHeight", typeof(Double), typeof(DataGridRowDefinition), new FrameworkPropertyMetadata(0d));
         [System.ComponentModel.TypeConverter(typeof(System.Windows.LengthConverter))]
 
         public double DataGridRowActualHeight

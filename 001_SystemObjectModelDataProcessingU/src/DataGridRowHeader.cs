@@ -71,12 +71,12 @@ namespace System.ObjectModel.DataProcessing.UI
                 Row.Height = GridLength.Auto;
                 // If a drag has cleared the height binding, it is created again; otherwise the
                 // existing one is refreshed so the header picks up the row's current height.
-                var be = PART_ContentPresenter.GetBindingExpression(FrameworkElement.HeightProperty);
+                var be = PART_ContentPresenter != null ? PART_ContentPresenter.GetBindingExpression(FrameworkElement.HeightProperty) : null;
                 if (be != null)
                 {
                     be.UpdateTarget();
                 }
-                else
+                else if (PART_ContentPresenter != null)
                 {
                     DataGrid.SetBinding(PART_ContentPresenter, FrameworkElement.HeightProperty, Row, 
                         DataGridRowDefinition.DataGridRowActualHeightProperty, BindingMode.OneWay);

@@ -74,7 +74,7 @@ namespace System.ObjectModel.DataProcessing.UI
         /// <summary>
         /// Runs on every Value change and once after the template is applied; before the text box
         /// exists it does nothing. Writing the text box text here raises OnTextChanged, which
-        /// parses that text and assigns Value again.
+        /// parses that text and assigns Value only if it reads as another date.
         /// </summary>
         private void OnValueChanged(DependencyPropertyChangedEventArgs e)
         {
@@ -128,7 +128,10 @@ namespace System.ObjectModel.DataProcessing.UI
             base.OnApplyTemplate();
 
             this.PART_TextBox = GetTemplateChild("PART_TextBox") as MaskedTextBox;
-            this.PART_TextBox.LostFocus += PART_TextBox_LostFocus;
+            if (this.PART_TextBox != null)
+            {
+                this.PART_TextBox.LostFocus += PART_TextBox_LostFocus;
+            }
             this.PART_DatePicker = GetTemplateChild("PART_DatePicker") as DatePicker;
             if (this.PART_DatePicker != null)
             {
@@ -193,7 +196,11 @@ namespace System.ObjectModel.DataProcessing.UI
             ShadowedText = PART_TextBox.Text != null ? PART_TextBox.Text.Replace("_", " ") : "";
             try
             {
-                this.Value = ToDate(ShadowedText, this.StringFormat);
+                DateTime date = ToDate(ShadowedText, this.StringFormat);
+                // Text that reads as the shown Value leaves Value as it is, so a time of day that
+                // StringFormat does not show is kept.
+                if (date != ToDate(this.Value.ToString(this.StringFormat), this.StringFormat))
+                    this.Value = date;
                 this.HasError = (this.Value == DateTime.MinValue && !string.IsNullOrEmpty(ClearDataString(this.ShadowedText)));
             }
             catch (Exception) { }

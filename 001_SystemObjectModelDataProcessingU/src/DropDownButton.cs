@@ -152,10 +152,10 @@ namespace System.ObjectModel.DataProcessing.UI
          {
             this.IsButtonPressed = true;
             this.IsPressed = true;
-            // The content area opens the menu itself only when the drop-down part is not visible,
-            // for example hidden or collapsed by the template; otherwise a content click just sets
-            // the pressed flags.
-            if (!this.PART_ToggleButton.IsVisible)
+            // The content area opens the menu itself only when the drop-down part is missing or not
+            // visible, for example hidden or collapsed by the template; otherwise, or with no menu,
+            // a content click just sets the pressed flags.
+            if ((null == this.PART_ToggleButton || !this.PART_ToggleButton.IsVisible) && null != this.ContextMenu)
             {
                this.ContextMenu.PlacementTarget = this.PART_ContentPresenter;
                this.ContextMenu.Placement = PlacementMode.Bottom;
@@ -176,6 +176,9 @@ namespace System.ObjectModel.DataProcessing.UI
          {
             this.IsDropDownButtonPressed = true;
             this.IsPressed = true;
+            // With no menu a press only sets the flags.
+            if (null == this.ContextMenu)
+               return;
             // Both areas anchor the menu to the content presenter, so it opens in the same place
             // either way; this path does not copy CommandTarget to the items.
             this.ContextMenu.PlacementTarget = this.PART_ContentPresenter;

@@ -125,24 +125,32 @@ namespace System.ObjectModel.DataProcessing.UI.Behaviors
         public bool IsEnableSpelling
         {
             get { return (bool)GetValue(IsEnableSpellingProperty); }
-            set
-            {
-                SetValue(IsEnableSpellingProperty, value);
-                if (value)
-                {
-                    spellCheck();
-                }
-                else
-                {
-                    SpellCheckErrorAdorner.RemoveAllErrors(_textBox);
-                }
-            }
+            set { SetValue(IsEnableSpellingProperty, value); }
         }
         /// <summary>
         /// Видимая форма маркера IsEnableSpelling
         /// </summary>
         public static readonly DependencyProperty IsEnableSpellingProperty =
-            DependencyProperty.Register("IsEnableSpelling", typeof(bool), typeof(SpellCheckBehavior), new PropertyMetadata(false));
+            DependencyProperty.Register("IsEnableSpelling", typeof(bool), typeof(SpellCheckBehavior), new PropertyMetadata(false, OnIsEnableSpellingChanged));
+
+        /// <summary>
+        /// Изменение IsEnableSpelling, в том числе из привязки, стиля или разметки;
+        /// пока поведение не присоединено к текстовому полю, проверять нечего
+        /// </summary>
+        private static void OnIsEnableSpellingChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            SpellCheckBehavior behavior = (SpellCheckBehavior)d;
+            if (behavior.AssociatedObject == null || behavior._textBox == null)
+                return;
+            if ((bool)e.NewValue)
+            {
+                behavior.spellCheck();
+            }
+            else
+            {
+                SpellCheckErrorAdorner.RemoveAllErrors(behavior._textBox);
+            }
+        }
 
         public bool IsCheckEditableWord 
         {
@@ -335,6 +343,10 @@ namespace System.ObjectModel.DataProcessing.UI.Behaviors
         protected override void OnDetaching()
         {
             base.OnDetaching();
+            if (base.AssociatedObject != null)
+            {
+                base.AssociatedObject.InternalTextBoxInitialized -= AssociatedObject_InternalTextBoxInitialized;
+            }
             if (!_isSubscribed)
                 return;
 
@@ -350,6 +362,7 @@ namespace System.ObjectModel.DataProcessing.UI.Behaviors
             _textBox.ContextMenuOpening -= _textBox_ContextMenuOpening;
             _textBox.SelectionChanged -= _textBox_SelectionChanged;
             _textBox.RemoveHandler(ScrollViewer.ScrollChangedEvent, new RoutedEventHandler(_textBox_ScrollChanged));
+            _textBox.CommandBindings.Remove(_addWordCommandBinding);
 
             _isSubscribed = false;
         }
