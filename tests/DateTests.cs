@@ -94,6 +94,12 @@ namespace System.ObjectModel.DataProcessing.Tests
             Assert.Equal("2024-05-17T00:00:00.0000000", new Date(2024, 5, 17).ToString((string)null, En));
             Assert.Equal("17.05.2024", new Date(2024, 5, 17).ToString("d", "ru-RU"));
             Assert.Equal("5/2024", new Date(2024, 5).ToString("d", En));
+
+            // "%d" is the day alone; quoted pattern text stays text; AM/PM is written.
+            Assert.Equal("17", new Date(2024, 5, 17).ToString("%d", En));
+            var es = CultureInfo.GetCultureInfo("es-ES");
+            Assert.Equal(new DateTime(2024, 5, 1).ToString("Y", es), new Date(2024, 5).ToString("Y", es));
+            Assert.Equal(new DateTime(2024, 5, 17).ToString("g", En), new Date(2024, 5, 17).ToString("g", En));
         }
 
         [Fact]

@@ -341,9 +341,9 @@ namespace System.ObjectModel.DataProcessing
 
         public bool IsAvailableIndex(int i)
         {
-            // This only compares against Count and reads nothing, so checking an index never grows
-            // the list.
-            return i < Count;
+            // This only compares against zero and Count and reads nothing, so checking an index
+            // never grows the list.
+            return i >= 0 && i < Count;
         }
     }
 

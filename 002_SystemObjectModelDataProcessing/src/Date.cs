@@ -956,11 +956,10 @@ namespace System.ObjectModel.DataProcessing
                                 i = reader.Read();
                                 if (i == -1)
                                     break;
-                                var n = InternalParse(string.Empty + (char)i, provider);
-                                foreach (var node in n)
-                                {
-                                    items.AddLast(node);
-                                }
+                                // The character after '%' is one custom specifier, never a standard format.
+                                DateTimePartKind kind;
+                                items.AddLast(new Node(string.Empty + (char)i,
+                                    CharToDateTimePartKind.TryGetValue((char)i, out kind) ? kind : DateTimePartKind.Literal));
                                 i = reader.Read();
                                 break;
                             }
@@ -1231,6 +1230,30 @@ namespace System.ObjectModel.DataProcessing
                 }
                 throw new ArgumentOutOfRangeException("i", String.Format(Resources.Arg_InvalidSequence, i.Value));
             }
+            if (i.Kind == DateTimePartKind.AMOrPM)
+            {
+                if (string.Equals(i.Value, "t"))
+                {
+                    return DateTime.ToString("%t", provider);
+                }
+                else if (string.Equals(i.Value, "tt"))
+                {
+                    return DateTime.ToString("tt", provider);
+                }
+                throw new ArgumentOutOfRangeException("i", String.Format(Resources.Arg_InvalidSequence, i.Value));
+            }
+            if (i.Kind == DateTimePartKind.HoursOffset)
+            {
+                if (string.Equals(i.Value, "z"))
+                {
+                    return DateTime.ToString("%z");
+                }
+                else if (string.Equals(i.Value, "zz") || string.Equals(i.Value, "zzz"))
+                {
+                    return DateTime.ToString(i.Value);
+                }
+                throw new ArgumentOutOfRangeException("i", String.Format(Resources.Arg_InvalidSequence, i.Value));
+            }
             throw new NotImplementedException(String.Format(Resources.Arg_UnsupportedSequence, i.Value));
         }
 
@@ -1294,7 +1317,7 @@ namespace System.ObjectModel.DataProcessing
                 }
                 return null;
             }
-            return ToString("D", culture == null ? null : culture.DateTimeFormat);
+            return ToString("D", culture);
         }
 
         public string ToLongDateString()
@@ -1314,8 +1337,11 @@ namespace System.ObjectModel.DataProcessing
             StringBuilder builder = new StringBuilder();
             for (int i = 0; i < e.Count; i ++)
             {
+                // Each character of literal text is escaped, so the pattern read again keeps it literal.
                 if (e[i].Active)
-                builder.Append(e[i].Value);
+                builder.Append(e[i].Kind == DateTimePartKind.Literal
+                    ? string.Concat(Array.ConvertAll(e[i].Value.ToCharArray(), c => "\\" + c))
+                    : e[i].Value);
             }
             return builder.ToString();
         }
@@ -1738,7 +1764,7 @@ namespace System.ObjectModel.DataProcessing
         /// <returns>The hash code for this object.</returns>
         public override int GetHashCode()
         {
-            return Hash.Combine(DateTime.GetHashCode(), Kind.GetHashCode());
+            return DateTime.GetHashCode();
         }
 
         #region Compare

@@ -169,6 +169,24 @@ namespace System.ObjectModel.DataProcessing.Converters
                     // which leaves it unclamped and only adapts it to the target type.
                     return ((IValueConverter)this).Convert(convertedValue, targetType, null, culture);
                 }
+                if (arithmeticOperator == ArithmeticOperator.Subtraction)
+                {
+                    for (int i = 1; i < convertedValues.Length; i++)
+                        convertedValue -= convertedValues[i];
+                    return ((IValueConverter)this).Convert(convertedValue, targetType, null, culture);
+                }
+                if (arithmeticOperator == ArithmeticOperator.Multiplication)
+                {
+                    for (int i = 1; i < convertedValues.Length; i++)
+                        convertedValue *= convertedValues[i];
+                    return ((IValueConverter)this).Convert(convertedValue, targetType, null, culture);
+                }
+                if (arithmeticOperator == ArithmeticOperator.Division)
+                {
+                    // Two inputs, checked above: the first divided by the second.
+                    convertedValue /= convertedValues[1];
+                    return ((IValueConverter)this).Convert(convertedValue, targetType, null, culture);
+                }
                 if (arithmeticOperator == ArithmeticOperator.Average)
                 {
                     for (int i = 1; i < convertedValues.Length; i++)
@@ -185,7 +203,7 @@ namespace System.ObjectModel.DataProcessing.Converters
                     return ((IValueConverter)this).Convert(convertedValue, targetType, null, culture);
                 }
             }
-            // Any other operator, no operator, or an empty input array yields null.
+            // No operator, or an empty input array, yields null.
             return null;
         }
 
