@@ -2,12 +2,6 @@ using System.Linq;
 using System;
 using System.Text;
 
-namespace System.ObjectModel.DataProcessing
-{
-    public class Class1
-    {
-    }
-}
 namespace System.ObjectModel.DataProcessing.Converters
 {
     public static class BooleanBoxes
