@@ -72,8 +72,8 @@ namespace System.ObjectModel.DataProcessing.Converters
             if (p != null) { p = p.Trim(); }
             if (string.IsNullOrEmpty(p) || regex.IsMatch(p))
             {
-                string q_r = null;
-                string s_t = null;
+                string visibilityText = null;
+                string operatorText = null;
 
                 if (string.IsNullOrEmpty(p) || regex.IsMatch(p))
                 {
@@ -83,12 +83,12 @@ namespace System.ObjectModel.DataProcessing.Converters
 
                         if (match.Success == true)
                         {
-                            s_t = match.Groups["L"].Value.Trim();
-                            q_r = match.Groups["V"].Value.Trim();
+                            operatorText = match.Groups["L"].Value.Trim();
+                            visibilityText = match.Groups["V"].Value.Trim();
 
-                            if (!string.IsNullOrEmpty(q_r)
-                                && !string.Equals(q_r, "Collapsed", StringComparison.OrdinalIgnoreCase)
-                                && !string.Equals(q_r, "Hidden", StringComparison.OrdinalIgnoreCase))
+                            if (!string.IsNullOrEmpty(visibilityText)
+                                && !string.Equals(visibilityText, "Collapsed", StringComparison.OrdinalIgnoreCase)
+                                && !string.Equals(visibilityText, "Hidden", StringComparison.OrdinalIgnoreCase))
                             {
                                 throw new ArgumentOutOfRangeException("parameter");
                             }
@@ -99,29 +99,29 @@ namespace System.ObjectModel.DataProcessing.Converters
                         }
                     }
 
-                    if (string.IsNullOrEmpty(s_t)
-                        || string.Equals(s_t, "AND", StringComparison.OrdinalIgnoreCase)
-                        || string.Equals(s_t, "OR", StringComparison.OrdinalIgnoreCase))
+                    if (string.IsNullOrEmpty(operatorText)
+                        || string.Equals(operatorText, "AND", StringComparison.OrdinalIgnoreCase)
+                        || string.Equals(operatorText, "OR", StringComparison.OrdinalIgnoreCase))
                     {
-                        bool u = false;
-                        LogicalOperator v =
-                            (string.Equals(s_t, "OR", StringComparison.OrdinalIgnoreCase))
+                        bool result = false;
+                        LogicalOperator logicalOperator =
+                            (string.Equals(operatorText, "OR", StringComparison.OrdinalIgnoreCase))
                             ? LogicalOperator.OR
                             : LogicalOperator.AND;
 
-                        switch (v)
+                        switch (logicalOperator)
                         {
                             case LogicalOperator.AND:
-                                u = values.All(ToBoolean);
+                                result = values.All(ToBoolean);
                                 break;
                             case LogicalOperator.OR:
-                                u = values.Any(ToBoolean);
+                                result = values.Any(ToBoolean);
                                 break;
                         }
 
                         return
                             ((System.Windows.Data.IValueConverter)this).Convert(
-                                u, targetType, q_r, culture);
+                                result, targetType, visibilityText, culture);
                     }
                 }
             }
@@ -172,31 +172,30 @@ namespace System.ObjectModel.DataProcessing.Converters
         internal static System.Windows.Media.Color Convert(System.Windows.Media.Color value,
                                                            Brightness brightness)
         {
-            System.Windows.Media.Color clr = value;
-            System.Windows.Media.Color src = clr;
+            System.Windows.Media.Color result = value;
 
             switch (brightness)
             {
                 /* lighter */
-                case Brightness.L20: src = System.Windows.Media.Color.Multiply(clr, 1.2f); break;
-                case Brightness.L40: src = System.Windows.Media.Color.Multiply(clr, 1.4f); break;
-                case Brightness.L50: src = System.Windows.Media.Color.Multiply(clr, 1.5f); break;
-                case Brightness.L60: src = System.Windows.Media.Color.Multiply(clr, 1.6f); break;
-                case Brightness.L70: src = System.Windows.Media.Color.Multiply(clr, 1.7f); break;
-                case Brightness.L80: src = System.Windows.Media.Color.Multiply(clr, 1.8f); break;
-                case Brightness.L100: src = System.Windows.Media.Color.Multiply(clr, 2f); break;
+                case Brightness.L20: result = System.Windows.Media.Color.Multiply(value, 1.2f); break;
+                case Brightness.L40: result = System.Windows.Media.Color.Multiply(value, 1.4f); break;
+                case Brightness.L50: result = System.Windows.Media.Color.Multiply(value, 1.5f); break;
+                case Brightness.L60: result = System.Windows.Media.Color.Multiply(value, 1.6f); break;
+                case Brightness.L70: result = System.Windows.Media.Color.Multiply(value, 1.7f); break;
+                case Brightness.L80: result = System.Windows.Media.Color.Multiply(value, 1.8f); break;
+                case Brightness.L100: result = System.Windows.Media.Color.Multiply(value, 2f); break;
 
                 /* darker */
-                case Brightness.D20: src = System.Windows.Media.Color.Multiply(clr, 0.2f); break;
-                case Brightness.D40: src = System.Windows.Media.Color.Multiply(clr, 0.4f); break;
-                case Brightness.D50: src = System.Windows.Media.Color.Multiply(clr, 0.5f); break;
-                case Brightness.D60: src = System.Windows.Media.Color.Multiply(clr, 0.6f); break;
-                case Brightness.D70: src = System.Windows.Media.Color.Multiply(clr, 0.7f); break;
-                case Brightness.D80: src = System.Windows.Media.Color.Multiply(clr, 0.8f); break;
-                case Brightness.D90: src = System.Windows.Media.Color.Multiply(clr, 0.9f); break;
+                case Brightness.D20: result = System.Windows.Media.Color.Multiply(value, 0.2f); break;
+                case Brightness.D40: result = System.Windows.Media.Color.Multiply(value, 0.4f); break;
+                case Brightness.D50: result = System.Windows.Media.Color.Multiply(value, 0.5f); break;
+                case Brightness.D60: result = System.Windows.Media.Color.Multiply(value, 0.6f); break;
+                case Brightness.D70: result = System.Windows.Media.Color.Multiply(value, 0.7f); break;
+                case Brightness.D80: result = System.Windows.Media.Color.Multiply(value, 0.8f); break;
+                case Brightness.D90: result = System.Windows.Media.Color.Multiply(value, 0.9f); break;
             }
 
-            return src;
+            return result;
         }
         public object Convert(object value, Type targetType, object parameter,
                               System.Globalization.CultureInfo culture)
@@ -299,10 +298,7 @@ namespace System.ObjectModel.DataProcessing.Converters
         }
         static byte AlphaCompositing(byte background, byte foreground, double alpha)
         {
-
-            byte result =(byte) Math.Min(background + (foreground - background) * alpha, 255);
-
-            return result;
+            return (byte)Math.Min(background + (foreground - background) * alpha, 255);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter,
