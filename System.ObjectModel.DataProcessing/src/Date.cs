@@ -41,7 +41,7 @@ namespace System.ObjectModel.DataProcessing
         /// Gets or sets the value of the data value of an instance of the Date structure.
         /// </summary>
         /// <value>
-        /// The data value with a best presenition at the DateTime structure.
+        /// The data value with a best presentation at the DateTime structure.
         /// </value>
         internal DateTime DateTime { get; set; }
 
@@ -397,7 +397,7 @@ namespace System.ObjectModel.DataProcessing
         }
 
         /// <summary>
-        ///  Converts the value of an instance of the Date structure to its equivalent string representationusing
+        ///  Converts the value of an instance of the Date structure to its equivalent string representation using
         ///  the specified culture-specific format information.
         /// </summary>
         /// <param name="provider">An object that supplies culture-specific formatting information.</param>
@@ -1017,244 +1017,244 @@ namespace System.ObjectModel.DataProcessing
         /// <summary>
         /// Converts the value of an instance of the Date structure to its equivalent string representation using the specified format part and culture-specific format information.
         /// </summary>
-        /// <param name="i">A node that specifies a part of the format.</param>
+        /// <param name="node">A node that specifies a part of the format.</param>
         /// <param name="provider">An object that supplies culture-specific format information.</param>
         /// <returns>A string that indicates the part of this instance of Date, as specified by the node and provider.</returns>
-        private string ToString(Node i, DateTimeFormatInfo provider)
+        private string ToString(Node node, DateTimeFormatInfo provider)
         {
-            if (i.Kind == DateTimePartKind.Literal)
+            if (node.Kind == DateTimePartKind.Literal)
             {
-                return i.Value;
+                return node.Value;
             }
-            if ((i.Kind & DateTimePartKind.Separator) == DateTimePartKind.Separator)
+            if ((node.Kind & DateTimePartKind.Separator) == DateTimePartKind.Separator)
             {
                 return
-                    i.Kind == DateTimePartKind.TimeSeparator ? provider.TimeSeparator :
-                    i.Kind == DateTimePartKind.DateSeparator ? provider.DateSeparator :
-                    i.Value;
+                    node.Kind == DateTimePartKind.TimeSeparator ? provider.TimeSeparator :
+                    node.Kind == DateTimePartKind.DateSeparator ? provider.DateSeparator :
+                    node.Value;
             }
-            if (i.Kind == DateTimePartKind.Year)
+            if (node.Kind == DateTimePartKind.Year)
             {
                 int y = Year % 100;
-                if (string.Equals(i.Value, "y"))
+                if (string.Equals(node.Value, "y"))
                 {
                     return string.Format("{0}", y);
                 }
-                else if (string.Equals(i.Value, "yy"))
+                else if (string.Equals(node.Value, "yy"))
                 {
                     return string.Format("{0:D2}", y);
                 }
-                else if (string.Equals(i.Value, "yyy"))
+                else if (string.Equals(node.Value, "yyy"))
                 {
                     return string.Format("{0:D3}", Year);
                 }
-                else if (string.Equals(i.Value, "yyyy"))
+                else if (string.Equals(node.Value, "yyyy"))
                 {
                     return string.Format("{0:D4}", Year);
                 }
-                else if (string.Equals(i.Value, "yyyyy"))
+                else if (string.Equals(node.Value, "yyyyy"))
                 {
                     return string.Format("{0:D5}", Year);
                 }
-                throw new ArgumentOutOfRangeException("i", String.Format(Resources.Arg_InvalidSequence, i.Value));
+                throw new ArgumentOutOfRangeException("node", String.Format(Resources.Arg_InvalidSequence, node.Value));
             }
-            if ((i.Kind & DateTimePartKind.Month) == DateTimePartKind.Month)
+            if ((node.Kind & DateTimePartKind.Month) == DateTimePartKind.Month)
             {
-                if ((i.Kind & DateTimePartKind.Nullable) != DateTimePartKind.Nullable)
+                if ((node.Kind & DateTimePartKind.Nullable) != DateTimePartKind.Nullable)
                 {
-                    if (string.Equals(i.Value, "M"))
+                    if (string.Equals(node.Value, "M"))
                     {
                         return string.Format("{0}", Month.Value);
                     }
-                    else if (string.Equals(i.Value, "MM"))
+                    else if (string.Equals(node.Value, "MM"))
                     {
                         return string.Format("{0:D2}", Month.Value);
                     }
-                    else if (string.Equals(i.Value, "MMM"))
+                    else if (string.Equals(node.Value, "MMM"))
                     {
                         return string.Format("{0}", provider.AbbreviatedMonthNames[Month.Value-1]);
                     }
-                    else if (string.Equals(i.Value, "NNN"))
+                    else if (string.Equals(node.Value, "NNN"))
                     {
                         return string.Format("{0}", provider.AbbreviatedMonthNames[Month.Value-1]);
                     }
-                    else if (string.Equals(i.Value, "MMMM"))
+                    else if (string.Equals(node.Value, "MMMM"))
                     {
                         return string.Format("{0}", provider.MonthNames[Month.Value-1]);
                     }
-                    else if (string.Equals(i.Value, "NNNN"))
+                    else if (string.Equals(node.Value, "NNNN"))
                     {
                         return string.Format("{0}", provider.MonthNames[Month.Value-1]);
                     }
-                    throw new ArgumentOutOfRangeException("i", String.Format(Resources.Arg_InvalidSequence, i.Value));
+                    throw new ArgumentOutOfRangeException("node", String.Format(Resources.Arg_InvalidSequence, node.Value));
                 }
                 else
                 {
-                    if (string.Equals(i.Value, "N"))
+                    if (string.Equals(node.Value, "N"))
                     {
                         return string.Format("{0}", Month.GetValueOrDefault());
                     }
-                    else if (string.Equals(i.Value, "NN"))
+                    else if (string.Equals(node.Value, "NN"))
                     {
                         return string.Format("{0:D2}", Month.GetValueOrDefault());
                     }
-                    throw new ArgumentOutOfRangeException("i", String.Format(Resources.Arg_InvalidSequence, i.Value));
+                    throw new ArgumentOutOfRangeException("node", String.Format(Resources.Arg_InvalidSequence, node.Value));
                 }
             }
-            if ((i.Kind & DateTimePartKind.Day) == DateTimePartKind.Day)
+            if ((node.Kind & DateTimePartKind.Day) == DateTimePartKind.Day)
             {
-                if ((i.Kind & DateTimePartKind.Nullable) != DateTimePartKind.Nullable)
+                if ((node.Kind & DateTimePartKind.Nullable) != DateTimePartKind.Nullable)
                 {
-                    if (string.Equals(i.Value, "d"))
+                    if (string.Equals(node.Value, "d"))
                     {
                         return string.Format("{0}", Day.Value);
                     }
-                    else if (string.Equals(i.Value, "dd"))
+                    else if (string.Equals(node.Value, "dd"))
                     {
                         return string.Format("{0:D2}", Day.Value);
                     }
-                    else if (string.Equals(i.Value, "nnn"))
+                    else if (string.Equals(node.Value, "nnn"))
                     {
                         return string.Format("{0}", provider.AbbreviatedDayNames[(int)this.DayOfWeek.Value]);
                     }
-                    else if (string.Equals(i.Value, "ddd"))
+                    else if (string.Equals(node.Value, "ddd"))
                     {
                         return string.Format("{0}", provider.AbbreviatedDayNames[(int)this.DayOfWeek.Value]);
                     }
-                    else if (string.Equals(i.Value, "dddd"))
+                    else if (string.Equals(node.Value, "dddd"))
                     {
                         return string.Format("{0}", provider.DayNames[(int)this.DayOfWeek.Value]);
                     }
-                    else if (string.Equals(i.Value, "nnnn"))
+                    else if (string.Equals(node.Value, "nnnn"))
                     {
                         return string.Format("{0}", provider.DayNames[(int)this.DayOfWeek.Value]);
                     }
-                    throw new ArgumentOutOfRangeException("i", String.Format(Resources.Arg_InvalidSequence, i.Value));
+                    throw new ArgumentOutOfRangeException("node", String.Format(Resources.Arg_InvalidSequence, node.Value));
                 }
                 else
                 {
-                    if (string.Equals(i.Value, "n"))
+                    if (string.Equals(node.Value, "n"))
                     {
                         return string.Format("{0}", Day.GetValueOrDefault(0));
                     }
-                    else if (string.Equals(i.Value, "nn"))
+                    else if (string.Equals(node.Value, "nn"))
                     {
                         return string.Format("{0:D2}", Day.GetValueOrDefault(0));
                     }
-                    throw new ArgumentOutOfRangeException("i", String.Format(Resources.Arg_InvalidSequence, i.Value));
+                    throw new ArgumentOutOfRangeException("node", String.Format(Resources.Arg_InvalidSequence, node.Value));
                 }
             }
-            if (i.Kind == DateTimePartKind.Hour)
+            if (node.Kind == DateTimePartKind.Hour)
             {
                 int h = Hour.GetValueOrDefault();
-                if (string.Equals(i.Value, "H"))
+                if (string.Equals(node.Value, "H"))
                 {
                     return string.Format("{0}", h);
                 }
-                else if (string.Equals(i.Value, "HH"))
+                else if (string.Equals(node.Value, "HH"))
                 {
                     return string.Format("{0:D2}", h);
                 }
-                else if (string.Equals(i.Value, "h"))
+                else if (string.Equals(node.Value, "h"))
                 {
                     return string.Format("{0}", h%12 == 0 ? 12 : h%12);
                 }
-                else if (string.Equals(i.Value, "hh"))
+                else if (string.Equals(node.Value, "hh"))
                 {
                     return string.Format("{0:D2}", h%12 == 0 ? 12 : h%12);
                 }
-                throw new ArgumentOutOfRangeException("i", String.Format(Resources.Arg_InvalidSequence, i.Value));
+                throw new ArgumentOutOfRangeException("node", String.Format(Resources.Arg_InvalidSequence, node.Value));
             }
-            if (i.Kind == DateTimePartKind.Minute)
+            if (node.Kind == DateTimePartKind.Minute)
             {
-                if (string.Equals(i.Value, "m"))
+                if (string.Equals(node.Value, "m"))
                 {
                     return string.Format("{0}", Minute.GetValueOrDefault());
                 }
-                else if (string.Equals(i.Value, "mm"))
+                else if (string.Equals(node.Value, "mm"))
                 {
                     return string.Format("{0:D2}", Minute.GetValueOrDefault());
                 }
-                throw new ArgumentOutOfRangeException("i", String.Format(Resources.Arg_InvalidSequence, i.Value));
+                throw new ArgumentOutOfRangeException("node", String.Format(Resources.Arg_InvalidSequence, node.Value));
             }
-            if (i.Kind == DateTimePartKind.Second)
+            if (node.Kind == DateTimePartKind.Second)
             {
-                if (string.Equals(i.Value, "s"))
+                if (string.Equals(node.Value, "s"))
                 {
                     return string.Format("{0}", Second.GetValueOrDefault());
                 }
-                else if (string.Equals(i.Value, "ss"))
+                else if (string.Equals(node.Value, "ss"))
                 {
                     return string.Format("{0:D2}", Second.GetValueOrDefault());
                 }
-                throw new ArgumentOutOfRangeException("i", String.Format(Resources.Arg_InvalidSequence, i.Value));
+                throw new ArgumentOutOfRangeException("node", String.Format(Resources.Arg_InvalidSequence, node.Value));
             }
-            if (i.Kind == DateTimePartKind.Millisecond)
+            if (node.Kind == DateTimePartKind.Millisecond)
             {
                 int ml = Millisecond.GetValueOrDefault();
-                if (string.Equals(i.Value, "f"))
+                if (string.Equals(node.Value, "f"))
                 {
                     return string.Format("{0:D1}", ml/100);
                 }
-                else if (string.Equals(i.Value, "ff"))
+                else if (string.Equals(node.Value, "ff"))
                 {
                     return string.Format("{0:D2}", ml / 10);
                 }
-                else if (string.Equals(i.Value, "fff"))
+                else if (string.Equals(node.Value, "fff"))
                 {
                     return string.Format("{0:D3}", ml);
                 }
-                else if (string.Equals(i.Value, "ffff"))
+                else if (string.Equals(node.Value, "ffff"))
                 {
                     return string.Format("{0:D3}0", ml);
                 }
-                else if (string.Equals(i.Value, "fffff"))
+                else if (string.Equals(node.Value, "fffff"))
                 {
                     return string.Format("{0:D3}00", ml);
                 }
-                else if (string.Equals(i.Value, "ffffff"))
+                else if (string.Equals(node.Value, "ffffff"))
                 {
                     return string.Format("{0:D3}000", ml);
                 }
-                else if (string.Equals(i.Value, "fffffff"))
+                else if (string.Equals(node.Value, "fffffff"))
                 {
                     return string.Format("{0:D3}0000", ml);
                 }
-                throw new ArgumentOutOfRangeException("i", String.Format(Resources.Arg_InvalidSequence, i.Value));
+                throw new ArgumentOutOfRangeException("node", String.Format(Resources.Arg_InvalidSequence, node.Value));
             }
-            if (i.Kind == DateTimePartKind.TimeZone)
+            if (node.Kind == DateTimePartKind.TimeZone)
             {
-                if (string.Equals(i.Value, "K"))
+                if (string.Equals(node.Value, "K"))
                 {
                     return DateTime.ToString("%K");
                 }
-                throw new ArgumentOutOfRangeException("i", String.Format(Resources.Arg_InvalidSequence, i.Value));
+                throw new ArgumentOutOfRangeException("node", String.Format(Resources.Arg_InvalidSequence, node.Value));
             }
-            if (i.Kind == DateTimePartKind.AMOrPM)
+            if (node.Kind == DateTimePartKind.AMOrPM)
             {
-                if (string.Equals(i.Value, "t"))
+                if (string.Equals(node.Value, "t"))
                 {
                     return DateTime.ToString("%t", provider);
                 }
-                else if (string.Equals(i.Value, "tt"))
+                else if (string.Equals(node.Value, "tt"))
                 {
                     return DateTime.ToString("tt", provider);
                 }
-                throw new ArgumentOutOfRangeException("i", String.Format(Resources.Arg_InvalidSequence, i.Value));
+                throw new ArgumentOutOfRangeException("node", String.Format(Resources.Arg_InvalidSequence, node.Value));
             }
-            if (i.Kind == DateTimePartKind.HoursOffset)
+            if (node.Kind == DateTimePartKind.HoursOffset)
             {
-                if (string.Equals(i.Value, "z"))
+                if (string.Equals(node.Value, "z"))
                 {
                     return DateTime.ToString("%z");
                 }
-                else if (string.Equals(i.Value, "zz") || string.Equals(i.Value, "zzz"))
+                else if (string.Equals(node.Value, "zz") || string.Equals(node.Value, "zzz"))
                 {
-                    return DateTime.ToString(i.Value);
+                    return DateTime.ToString(node.Value);
                 }
-                throw new ArgumentOutOfRangeException("i", String.Format(Resources.Arg_InvalidSequence, i.Value));
+                throw new ArgumentOutOfRangeException("node", String.Format(Resources.Arg_InvalidSequence, node.Value));
             }
-            throw new NotImplementedException(String.Format(Resources.Arg_UnsupportedSequence, i.Value));
+            throw new NotImplementedException(String.Format(Resources.Arg_UnsupportedSequence, node.Value));
         }
 
         /// <summary>
@@ -1267,7 +1267,7 @@ namespace System.ObjectModel.DataProcessing
             return ToString(format, Thread.CurrentThread.CurrentUICulture.DateTimeFormat);
         }
 
-        private static readonly string[] MonthsG = 
+        private static readonly string[] MonthGenitiveNames = 
             new[]
                 {
                     "Января",
@@ -1305,7 +1305,7 @@ namespace System.ObjectModel.DataProcessing
             {
                 if (Year > 0 && Month != null && Day != null)
                 {
-                    return string.Format("{0} {1} {2} г.", Day, MonthsG[Month.Value - 1], Year);
+                    return string.Format("{0} {1} {2} г.", Day, MonthGenitiveNames[Month.Value - 1], Year);
                 }
                 if (Year > 0 && Month != null && Day == null)
                 {
@@ -1365,64 +1365,64 @@ namespace System.ObjectModel.DataProcessing
                         "yyyy'-'MM" :
                         "yyyy") : format;
 
-            Node[] i = InternalParse(format, provider ?? Thread.CurrentThread.CurrentUICulture.DateTimeFormat).ToArray();
+            Node[] nodes = InternalParse(format, provider ?? Thread.CurrentThread.CurrentUICulture.DateTimeFormat).ToArray();
 
             if (kind == DateTimeKind.YearMonth)
             {
-                for (int j = 0; j < i.Length; j++)
+                for (int j = 0; j < nodes.Length; j++)
                 {
-                    if (i[j].Kind == DateTimePartKind.Year)
+                    if (nodes[j].Kind == DateTimePartKind.Year)
                     {
-                        i[j].Active = true;
+                        nodes[j].Active = true;
                         continue;
                     }
-                    if ((i[j].Kind & DateTimePartKind.Month) == DateTimePartKind.Month)
+                    if ((nodes[j].Kind & DateTimePartKind.Month) == DateTimePartKind.Month)
                     {
-                        i[j].Active = true;
+                        nodes[j].Active = true;
                         continue;
                     }
-                    if (i[j].Kind == (DateTimePartKind.Day | DateTimePartKind.Nullable))
+                    if (nodes[j].Kind == (DateTimePartKind.Day | DateTimePartKind.Nullable))
                     {
-                        i[j].Active = true;
+                        nodes[j].Active = true;
                         continue;
                     }
-                    if ((i[j].Kind & DateTimePartKind.Separator) == DateTimePartKind.Separator)
+                    if ((nodes[j].Kind & DateTimePartKind.Separator) == DateTimePartKind.Separator)
                     {
-                        if (i[j].Kind == DateTimePartKind.DateSeparator &&
-                            j > 0 && (i[j - 1].Kind & DateTimePartKind.Separator) != DateTimePartKind.Separator && i[j - 1].Active &&
-                            j != i.Length - 1)
+                        if (nodes[j].Kind == DateTimePartKind.DateSeparator &&
+                            j > 0 && (nodes[j - 1].Kind & DateTimePartKind.Separator) != DateTimePartKind.Separator && nodes[j - 1].Active &&
+                            j != nodes.Length - 1)
                         {
-                            i[j].Active = true;
+                            nodes[j].Active = true;
                         }
                         continue;
                     }
-                    if (i[j].Kind == DateTimePartKind.Literal )
+                    if (nodes[j].Kind == DateTimePartKind.Literal )
                     {
-                        if (j > 0 && i[j - 1].Kind != DateTimePartKind.Literal && i[j - 1].Active)
+                        if (j > 0 && nodes[j - 1].Kind != DateTimePartKind.Literal && nodes[j - 1].Active)
                         {
-                            i[j].Active = true;
+                            nodes[j].Active = true;
                         }
                         continue;
                     }
                     if (j > 0)
                     {
-                        if (i[j-1].Kind == DateTimePartKind.Literal && i[j-1].Active)
+                        if (nodes[j-1].Kind == DateTimePartKind.Literal && nodes[j-1].Active)
                         {
                             int c = j+1;
                             bool year = false;
-                            for (; c < i.Length; c++)
+                            for (; c < nodes.Length; c++)
                             {
-                                if (i[c].Kind == DateTimePartKind.Year)
+                                if (nodes[c].Kind == DateTimePartKind.Year)
                                 {
                                     year = true;
                                     break;
                                 }
-                                else if (i[c].Kind == DateTimePartKind.Month)
+                                else if (nodes[c].Kind == DateTimePartKind.Month)
                                 {
                                     year = true;
                                     break;
                                 }
-                                else if (i[c].Kind == (DateTimePartKind.Day | DateTimePartKind.Nullable))
+                                else if (nodes[c].Kind == (DateTimePartKind.Day | DateTimePartKind.Nullable))
                                 {
                                     year = true;
                                     break;
@@ -1430,17 +1430,17 @@ namespace System.ObjectModel.DataProcessing
                             }
                             if (!year)
                             {
-                                i[j-1].Active = false;
+                                nodes[j-1].Active = false;
                             }
                             continue;
                         }
-                        if (i[j].Kind == DateTimePartKind.Hour)
+                        if (nodes[j].Kind == DateTimePartKind.Hour)
                         {
                             int c = j+1;
                             bool day = false;
-                            for (; c < i.Length; c++)
+                            for (; c < nodes.Length; c++)
                             {
-                                if (i[c].Kind == (DateTimePartKind.Day | DateTimePartKind.Nullable))
+                                if (nodes[c].Kind == (DateTimePartKind.Day | DateTimePartKind.Nullable))
                                 {
                                     day = true;
                                     break;
@@ -1448,14 +1448,14 @@ namespace System.ObjectModel.DataProcessing
                             }
                             if (day)
                             {
-                                i[j].Active = true;
+                                nodes[j].Active = true;
                             }
                             else
                             {
                                 c = 0;
                                 for (; c < j; c++)
                                 {
-                                    if (i[c].Kind == (DateTimePartKind.Day | DateTimePartKind.Nullable))
+                                    if (nodes[c].Kind == (DateTimePartKind.Day | DateTimePartKind.Nullable))
                                     {
                                         day = true;
                                         break;
@@ -1463,18 +1463,18 @@ namespace System.ObjectModel.DataProcessing
                                 }
                                 if (day)
                                 {
-                                    i[j].Active = true;
+                                    nodes[j].Active = true;
                                 }
                             }
                             continue;
                         }
-                        if (i[j].Kind == DateTimePartKind.Minute)
+                        if (nodes[j].Kind == DateTimePartKind.Minute)
                         {
                             int c = j+1;
                             bool hour = false;
-                            for (; c < i.Length; c ++)
+                            for (; c < nodes.Length; c ++)
                             {
-                                if (i[c].Kind == DateTimePartKind.Hour && i[c].Active)
+                                if (nodes[c].Kind == DateTimePartKind.Hour && nodes[c].Active)
                                 {
                                     hour = true;
                                     break;
@@ -1482,14 +1482,14 @@ namespace System.ObjectModel.DataProcessing
                             }
                             if (hour)
                             {
-                                i[j].Active = true;
+                                nodes[j].Active = true;
                             }
                             else
                             {
                                 c = 0;
                                 for (; c < j; c++)
                                 {
-                                    if (i[c].Kind == DateTimePartKind.Hour && i[c].Active)
+                                    if (nodes[c].Kind == DateTimePartKind.Hour && nodes[c].Active)
                                     {
                                         hour = true;
                                         break;
@@ -1497,18 +1497,18 @@ namespace System.ObjectModel.DataProcessing
                                 }
                                 if (hour)
                                 {
-                                    i[j].Active = true;
+                                    nodes[j].Active = true;
                                 }
                             }
                             continue;
                         }
-                        if (i[j].Kind == DateTimePartKind.Second)
+                        if (nodes[j].Kind == DateTimePartKind.Second)
                         {
                             int c = j+1;
                             bool minute = false;
-                            for (; c < i.Length; c++)
+                            for (; c < nodes.Length; c++)
                             {
-                                if (i[c].Kind == DateTimePartKind.Minute && i[c].Active)
+                                if (nodes[c].Kind == DateTimePartKind.Minute && nodes[c].Active)
                                 {
                                     minute = true;
                                     break;
@@ -1516,14 +1516,14 @@ namespace System.ObjectModel.DataProcessing
                             }
                             if (minute)
                             {
-                                i[j].Active = true;
+                                nodes[j].Active = true;
                             }
                             else
                             {
                                 c = 0;
                                 for (; c < j; c++)
                                 {
-                                    if (i[c].Kind == DateTimePartKind.Minute && i[c].Active)
+                                    if (nodes[c].Kind == DateTimePartKind.Minute && nodes[c].Active)
                                     {
                                         minute = true;
                                         break;
@@ -1531,75 +1531,75 @@ namespace System.ObjectModel.DataProcessing
                                 }
                                 if (minute)
                                 {
-                                    i[j].Active = true;
+                                    nodes[j].Active = true;
                                 }
                             }
                         }
                     }
                 }
-                for (int j = i.Length - 1; j >= 0 && ((i[j].Kind & DateTimePartKind.Separator) == DateTimePartKind.Separator || !i[j].Active); j--)
+                for (int j = nodes.Length - 1; j >= 0 && ((nodes[j].Kind & DateTimePartKind.Separator) == DateTimePartKind.Separator || !nodes[j].Active); j--)
                 {
-                    i[j].Active = false;
+                    nodes[j].Active = false;
                 }
-                return ToString(i);
+                return ToString(nodes);
             }
             if (kind == DateTimeKind.Year)
             {
-                for (int j = 0; j < i.Length; j++)
+                for (int j = 0; j < nodes.Length; j++)
                 {
-                    if (i[j].Kind == DateTimePartKind.Year)
+                    if (nodes[j].Kind == DateTimePartKind.Year)
                     {
-                        i[j].Active = true;
+                        nodes[j].Active = true;
                         continue;
                     }
-                    if (i[j].Kind == (DateTimePartKind.Month | DateTimePartKind.Nullable))
+                    if (nodes[j].Kind == (DateTimePartKind.Month | DateTimePartKind.Nullable))
                     {
-                        i[j].Active = true;
+                        nodes[j].Active = true;
                         continue;
                     }
-                    if (i[j].Kind == (DateTimePartKind.Day | DateTimePartKind.Nullable))
+                    if (nodes[j].Kind == (DateTimePartKind.Day | DateTimePartKind.Nullable))
                     {
-                        i[j].Active = true;
+                        nodes[j].Active = true;
                         continue;
                     }
-                    if ((i[j].Kind & DateTimePartKind.Separator) == DateTimePartKind.Separator)
+                    if ((nodes[j].Kind & DateTimePartKind.Separator) == DateTimePartKind.Separator)
                     {
-                        if (i[j].Kind == DateTimePartKind.DateSeparator &&
-                            j > 0 && (i[j - 1].Kind & DateTimePartKind.Separator) != DateTimePartKind.Separator && i[j - 1].Active &&
-                            j != i.Length - 1)
+                        if (nodes[j].Kind == DateTimePartKind.DateSeparator &&
+                            j > 0 && (nodes[j - 1].Kind & DateTimePartKind.Separator) != DateTimePartKind.Separator && nodes[j - 1].Active &&
+                            j != nodes.Length - 1)
                         {
-                            i[j].Active = true;
+                            nodes[j].Active = true;
                         }
                         continue;
                     }
-                    if (i[j].Kind == DateTimePartKind.Literal)
+                    if (nodes[j].Kind == DateTimePartKind.Literal)
                     {
-                        if (j > 0 && i[j - 1].Kind != DateTimePartKind.Literal && i[j - 1].Active)
+                        if (j > 0 && nodes[j - 1].Kind != DateTimePartKind.Literal && nodes[j - 1].Active)
                         {
-                            i[j].Active = true;
+                            nodes[j].Active = true;
                         }
                         continue;
                     }
                     if (j > 0)
                     {
 
-                        if (i[j-1].Kind == DateTimePartKind.Literal && i[j-1].Active)
+                        if (nodes[j-1].Kind == DateTimePartKind.Literal && nodes[j-1].Active)
                         {
                             int c = j+1;
                             bool year = false;
-                            for (; c < i.Length; c++)
+                            for (; c < nodes.Length; c++)
                             {
-                                if (i[c].Kind == DateTimePartKind.Year)
+                                if (nodes[c].Kind == DateTimePartKind.Year)
                                 {
                                     year = true;
                                     break;
                                 }
-                                else if (i[c].Kind == (DateTimePartKind.Month | DateTimePartKind.Nullable))
+                                else if (nodes[c].Kind == (DateTimePartKind.Month | DateTimePartKind.Nullable))
                                 {
                                     year = true;
                                     break;
                                 }
-                                else if (i[c].Kind == (DateTimePartKind.Day | DateTimePartKind.Nullable))
+                                else if (nodes[c].Kind == (DateTimePartKind.Day | DateTimePartKind.Nullable))
                                 {
                                     year = true;
                                     break;
@@ -1607,17 +1607,17 @@ namespace System.ObjectModel.DataProcessing
                             }
                             if (!year)
                             {
-                                i[j - 1].Active = false;
+                                nodes[j - 1].Active = false;
                             }
                             continue;
                         }
-                        if (i[j].Kind == DateTimePartKind.Hour)
+                        if (nodes[j].Kind == DateTimePartKind.Hour)
                         {
                             int c = j+1;
                             bool day = false;
-                            for (; c < i.Length; c++)
+                            for (; c < nodes.Length; c++)
                             {
-                                if (i[c].Kind == (DateTimePartKind.Day | DateTimePartKind.Nullable))
+                                if (nodes[c].Kind == (DateTimePartKind.Day | DateTimePartKind.Nullable))
                                 {
                                     day = true;
                                     break;
@@ -1625,14 +1625,14 @@ namespace System.ObjectModel.DataProcessing
                             }
                             if (day)
                             {
-                                i[j].Active = true;
+                                nodes[j].Active = true;
                             }
                             else
                             {
                                 c = 0;
                                 for (; c < j; c++)
                                 {
-                                    if (i[c].Kind == (DateTimePartKind.Day | DateTimePartKind.Nullable))
+                                    if (nodes[c].Kind == (DateTimePartKind.Day | DateTimePartKind.Nullable))
                                     {
                                         day = true;
                                         break;
@@ -1640,18 +1640,18 @@ namespace System.ObjectModel.DataProcessing
                                 }
                                 if (day)
                                 {
-                                    i[j].Active = true;
+                                    nodes[j].Active = true;
                                 }
                             }
                             continue;
                         }
-                        if (i[j].Kind == DateTimePartKind.Minute)
+                        if (nodes[j].Kind == DateTimePartKind.Minute)
                         {
                             int c = j+1;
                             bool hour = false;
-                            for (; c < i.Length; c ++)
+                            for (; c < nodes.Length; c ++)
                             {
-                                if (i[c].Kind == DateTimePartKind.Hour && i[c].Active)
+                                if (nodes[c].Kind == DateTimePartKind.Hour && nodes[c].Active)
                                 {
                                     hour = true;
                                     break;
@@ -1659,14 +1659,14 @@ namespace System.ObjectModel.DataProcessing
                             }
                             if (hour)
                             {
-                                i[j].Active = true;
+                                nodes[j].Active = true;
                             }
                             else
                             {
                                 c = 0;
                                 for (; c < j; c++)
                                 {
-                                    if (i[c].Kind == DateTimePartKind.Hour && i[c].Active)
+                                    if (nodes[c].Kind == DateTimePartKind.Hour && nodes[c].Active)
                                     {
                                         hour = true;
                                         break;
@@ -1674,18 +1674,18 @@ namespace System.ObjectModel.DataProcessing
                                 }
                                 if (hour)
                                 {
-                                    i[j].Active = true;
+                                    nodes[j].Active = true;
                                 }
                             }
                             continue;
                         }
-                        if (i[j].Kind == DateTimePartKind.Second)
+                        if (nodes[j].Kind == DateTimePartKind.Second)
                         {
                             int c = j+1;
                             bool minute = false;
-                            for (; c < i.Length; c++)
+                            for (; c < nodes.Length; c++)
                             {
-                                if (i[c].Kind == DateTimePartKind.Minute && i[c].Active)
+                                if (nodes[c].Kind == DateTimePartKind.Minute && nodes[c].Active)
                                 {
                                     minute = true;
                                     break;
@@ -1693,14 +1693,14 @@ namespace System.ObjectModel.DataProcessing
                             }
                             if (minute)
                             {
-                                i[j].Active = true;
+                                nodes[j].Active = true;
                             }
                             else
                             {
                                 c = 0;
                                 for (; c < j; c++)
                                 {
-                                    if (i[c].Kind == DateTimePartKind.Minute && i[c].Active)
+                                    if (nodes[c].Kind == DateTimePartKind.Minute && nodes[c].Active)
                                     {
                                         minute = true;
                                         break;
@@ -1708,26 +1708,26 @@ namespace System.ObjectModel.DataProcessing
                                 }
                                 if (minute)
                                 {
-                                    i[j].Active = true;
+                                    nodes[j].Active = true;
                                 }
                             }
                         }
                     }
                 }
-                for (int j = i.Length - 1; j >= 0 && ((i[j].Kind & DateTimePartKind.Separator) == DateTimePartKind.Separator || !i[j].Active); j--)
+                for (int j = nodes.Length - 1; j >= 0 && ((nodes[j].Kind & DateTimePartKind.Separator) == DateTimePartKind.Separator || !nodes[j].Active); j--)
                 {
-                    i[j].Active = false;
+                    nodes[j].Active = false;
                 }
-                return ToString(i);
+                return ToString(nodes);
             }
             return format;
         }
 
         public string ToString(string format, DateTimeFormatInfo provider)
         {
-            var n = InternalParse(UpdatePattern(format, provider, Kind), provider).ToArray();
+            var nodes = InternalParse(UpdatePattern(format, provider, Kind), provider).ToArray();
             StringBuilder builder = new StringBuilder();
-            foreach (Node node in n)
+            foreach (Node node in nodes)
             {
                 builder.Append(ToString(node, provider));
             }
@@ -1742,8 +1742,8 @@ namespace System.ObjectModel.DataProcessing
         public int CompareTo(object other)
         {
             if (other == null) return 1;
-            var d1 = other as Date;
-            if (d1 != null) return CompareTo(d1);
+            var date = other as Date;
+            if (date != null) return CompareTo(date);
             if (other is DateTime) return CompareTo((DateTime)other);
             throw new ArgumentException(Resources.Arg_MustBeDateOrDateTime, "other");
         }
