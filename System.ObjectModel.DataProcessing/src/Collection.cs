@@ -280,8 +280,7 @@ namespace System.ObjectModel.DataProcessing
             if (value == null && default(T) != null)
                 throw new ArgumentNullException("value");
 
-            try { Add((T)value); }
-            catch (InvalidCastException) { throw; }
+            Add((T)value);
             // Count - 1 is the position the appended item took.
             return Count - 1;
         }
@@ -303,8 +302,7 @@ namespace System.ObjectModel.DataProcessing
             if (value == null && default(T) != null)
                 throw new ArgumentNullException("value");
 
-            try { Insert(index, (T)value); }
-            catch (InvalidCastException) { throw; }
+            Insert(index, (T)value);
         }
 
         void System.Collections.IList.Remove(object value)

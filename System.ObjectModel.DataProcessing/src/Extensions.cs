@@ -25,11 +25,11 @@ namespace System.ObjectModel.DataProcessing
             while (e != null)
             {
                 messages.AddFirst(new Tuple<String, Type>(e.Message, e.GetType()));
-                String[] a = (e.StackTrace ?? String.Empty).Split(new String[] {"\r\n"}, StringSplitOptions.RemoveEmptyEntries);
-                foreach (var i in a)
+                String[] lines = (e.StackTrace ?? String.Empty).Split(new String[] {"\r\n"}, StringSplitOptions.RemoveEmptyEntries);
+                foreach (var line in lines)
                 {
                     var reg = new Regex("(\\p{Zs}{3}(?:at|в)\\p{Zs}(?<S>.+)\\p{Zs}(?:in|в)\\p{Zs}(?<N>.+):line\\p{Zs}(?<L>\\p{Nd}+))+");
-                    MatchCollection mc = reg.Matches(i);
+                    MatchCollection mc = reg.Matches(line);
                     if (mc.Count > 0)
                     {
                         for (int j = mc.Count - 1; j >= 0; j--)
@@ -50,7 +50,7 @@ namespace System.ObjectModel.DataProcessing
                     else
                     {
                         reg = new Regex("(\\p{Zs}{3}(?:at|в)\\p{Zs}(?<S>.+))");
-                        mc = reg.Matches(i);
+                        mc = reg.Matches(line);
                         if (mc.Count > 0)
                         {
                             String value = String.Format(provider, "   at {0}", mc[0].Groups["S"]);
@@ -322,7 +322,7 @@ namespace System.ObjectModel.DataProcessing
 
         public static String ToUpLetrString(this String arg)
         {
-            return arg == null || arg.Length < UInt16.MinValue + 1
+            return arg == null || arg.Length == 0
                        ? arg
                        : String.Format("{0}{1}", arg.Substring(0, 1).ToUpper(), arg.Substring(1));
         }

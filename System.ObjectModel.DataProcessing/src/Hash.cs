@@ -17,13 +17,13 @@ namespace System.ObjectModel.DataProcessing
             return Combine(Combine(h1, h2), h3);
         }
 
-        internal static Int32 GetHashCode(Object r1)
+        internal static Int32 GetHashCode(Object value)
         {
-            if (r1 == null)
+            if (value == null)
             {
                 return 0;
             }
-            return r1.GetHashCode();
+            return value.GetHashCode();
         }
         #endregion
     }

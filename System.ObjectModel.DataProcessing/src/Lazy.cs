@@ -30,12 +30,9 @@ namespace System.ObjectModel.DataProcessing
 
         public Lazy(Type type)
         {
-            Func<T> factory = null;
             if (type == null)
                 throw new ArgumentNullException("type");
-            if (factory == null)
-                factory = () => (T)Activator.CreateInstance(type);
-            ValueFactory = factory;
+            ValueFactory = () => (T)Activator.CreateInstance(type);
         }
 
         private Holder Boxed { get; set; }

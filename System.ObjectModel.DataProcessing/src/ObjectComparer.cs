@@ -8,8 +8,6 @@ namespace System.ObjectModel.DataProcessing
     /// </summary>
     public class ObjectComparer<T> : Comparer<T>, IComparer
     {
-        private Func<ObjectPropertyDescriptor, ObjectPropertyDescriptor, Int32> func;
-
         private Func<T, T, Int32> Predicate { get; set; }
 
         public ObjectComparer(Func<T, T, Int32> predicate = null)

@@ -24,8 +24,7 @@ namespace System.ObjectModel.DataProcessing
 
         public override bool CanConvertFrom(ITypeDescriptorContext context, Type sourceType) 
         {
-            Boolean b = base.CanConvertFrom(context, sourceType);
-            return b;
+            return base.CanConvertFrom(context, sourceType);
         }
 
         public override bool CanConvertTo(ITypeDescriptorContext context, Type destinationType) 
@@ -35,8 +34,7 @@ namespace System.ObjectModel.DataProcessing
 
         public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value) 
         {
-            Object o = base.ConvertFrom(context, culture, value);
-            return o;
+            return base.ConvertFrom(context, culture, value);
         }
 
         public override object ConvertTo(ITypeDescriptorContext context, CultureInfo culture, object value, Type destinationType)
@@ -183,8 +181,7 @@ namespace System.ObjectModel.DataProcessing
                 }
             }
 
-            var ps = properties.ToArray();
-            return new PropertyDescriptorCollection(ps);
+            return new PropertyDescriptorCollection(properties.ToArray());
         }
 
         protected virtual ICollection<Attribute> GetAttributes(MemberInfo mi, ICollection<Attribute> attributes)

@@ -17,7 +17,7 @@ namespace System.ObjectModel.DataProcessing.Converters
             {
                 // The parameter is trimmed and compared case-insensitively; null, empty,
                 // "Collapsed" and "Hidden" are the only forms accepted.
-                var p = parameter as string != null ? ((string)parameter).Trim() : (string)null;
+                var p = parameter as string != null ? ((string)parameter).Trim() : null;
                 if (String.IsNullOrEmpty(p) || String.Equals(p, "Collapsed", StringComparison.OrdinalIgnoreCase) || String.Equals(p, "Hidden", StringComparison.OrdinalIgnoreCase))
                 {
                     if (value is Visibility)
