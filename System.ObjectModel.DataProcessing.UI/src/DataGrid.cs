@@ -816,8 +816,7 @@ namespace System.ObjectModel.DataProcessing.UI
         private static void RaiseMouseLeftButtonDown(UIElement control)
         {
             var mouseLeftButtonDownEventArgs = new MouseButtonEventArgs(Mouse.PrimaryDevice, 0, MouseButton.Left);
-            RoutedEventArgs ev = new RoutedEventArgs(MouseDownEvent);
-            mouseLeftButtonDownEventArgs.RoutedEvent = ev.RoutedEvent;
+            mouseLeftButtonDownEventArgs.RoutedEvent = MouseDownEvent;
             control.RaiseEvent(mouseLeftButtonDownEventArgs);
         }
 

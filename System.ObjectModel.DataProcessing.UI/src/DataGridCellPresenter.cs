@@ -161,7 +161,7 @@ namespace System.ObjectModel.DataProcessing.UI
         #region Static Fields
 
         /// <summary>
-        /// Defines whether cell have aquired selection
+        /// Defines whether cell have acquired selection
         /// </summary>
         public static readonly DependencyProperty IsSelectedProperty;
 
@@ -238,14 +238,14 @@ namespace System.ObjectModel.DataProcessing.UI
                         SetBinding(PART_Ellipsis, Button.VisibilityProperty, Data, DataGridCell.EllipsisVisibilityProperty);
                         SetBinding(PART_Ellipsis, Button.ToolTipProperty, Data, DataGridCell.EllipsisToolTipProperty);
 
-                        PART_Ellipsis.Click += OnMouseLeftButtonDown;
+                        PART_Ellipsis.Click += OnActionButtonClick;
                     }
 
                     if (PART_Plus != null)
                     {
                         SetBinding(PART_Plus, Button.VisibilityProperty, Data, DataGridCell.PlusVisibilityProperty);
                         SetBinding(PART_Plus, Button.ToolTipProperty, Data, DataGridCell.PlusToolTipProperty);
-                        PART_Plus.Click += OnMouseLeftButtonDown;
+                        PART_Plus.Click += OnActionButtonClick;
                     }
                 }
 
@@ -286,7 +286,7 @@ namespace System.ObjectModel.DataProcessing.UI
             }
         }
 
-        private void OnMouseLeftButtonDown(object sender, RoutedEventArgs e)
+        private void OnActionButtonClick(object sender, RoutedEventArgs e)
         {
             if(PART_Ellipsis != null && object.ReferenceEquals(sender, PART_Ellipsis) && Data != null)
             {
@@ -463,9 +463,7 @@ namespace System.ObjectModel.DataProcessing.UI
 
         protected override Size MeasureOverride(Size constraint)
         {
-            Size desiredSize = base.MeasureOverride(constraint);
-
-            return desiredSize;
+            return base.MeasureOverride(constraint);
         }
         #endregion
 
@@ -475,7 +473,7 @@ namespace System.ObjectModel.DataProcessing.UI
         #region Public Properties
 
         /// <summary>
-        /// Gets or sets whether cell have aquired selection
+        /// Gets or sets whether cell have acquired selection
         /// </summary>
         public bool IsSelected
         {

@@ -220,7 +220,6 @@ namespace System.ObjectModel.DataProcessing.UI
         private void InitEditableTextBox()
         {
             Binding binding;
-            TextCompositionEventHandler handler = null;
             if (this.PART_EditableTextBox == null)
             {
                 PART_EditableTextBox = this.GetTemplateChild("PART_EditableTextBox") as TextBox;
@@ -238,18 +237,13 @@ namespace System.ObjectModel.DataProcessing.UI
                         PART_EditableTextBox.SetBinding(TextBox.TextProperty, new Binding("Text") { Source = this, UpdateSourceTrigger = UpdateSourceTrigger.Default, Mode = BindingMode.Default });
                     }
                     PART_EditableTextBox.TextChanged += new TextChangedEventHandler(this.OnTextChanged);
-                    TextBox local1 = PART_EditableTextBox;
-                    if (handler == null)
+                    PART_EditableTextBox.PreviewTextInput += delegate(object sender, TextCompositionEventArgs args)
                     {
-                        handler = delegate(object sender, TextCompositionEventArgs args)
+                        if (!(string.IsNullOrEmpty(this.CharacterFilter) || this.CharacterFilter.Contains(args.Text)))
                         {
-                            if (!(string.IsNullOrEmpty(this.CharacterFilter) || this.CharacterFilter.Contains(args.Text)))
-                            {
-                                args.Handled = true;
-                            }
-                        };
-                    }
-                    local1.PreviewTextInput += handler;
+                            args.Handled = true;
+                        }
+                    };
                 }
             }
         }
@@ -279,8 +273,8 @@ namespace System.ObjectModel.DataProcessing.UI
                 {
                     return (y || !string.IsNullOrEmpty(x)) ? Visibility.Hidden : Visibility.Visible;
                 });
-                binding.Bindings.Add(new Binding("Text") { Source = (object)PART_EditableTextBox, Mode = BindingMode.OneWay });
-                binding.Bindings.Add(new Binding("IsFocused") { Source = (object)PART_EditableTextBox, Mode = BindingMode.OneWay });
+                binding.Bindings.Add(new Binding("Text") { Source = PART_EditableTextBox, Mode = BindingMode.OneWay });
+                binding.Bindings.Add(new Binding("IsFocused") { Source = PART_EditableTextBox, Mode = BindingMode.OneWay });
                 PART_WatermarkContent.SetBinding(DataGridCellTextBox.VisibilityProperty, binding);
             }
             IsTemplateApplied = true;
@@ -367,7 +361,7 @@ namespace System.ObjectModel.DataProcessing.UI
             str = box.Text;
             if (!(string.IsNullOrEmpty(str) || string.IsNullOrEmpty(CharacterFilter)))
             {
-                string text = (from c in str.Where(c => this.CharacterFilter.Contains(c)) select c).Aggregate(new StringBuilder(), (b, c) => b.Append(c)).ToString();
+                string text = str.Where(c => this.CharacterFilter.Contains(c)).Aggregate(new StringBuilder(), (b, c) => b.Append(c)).ToString();
                 if (!str.Equals(text))
                 {
                     box.Text = text;

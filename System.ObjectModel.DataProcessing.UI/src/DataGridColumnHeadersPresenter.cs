@@ -70,8 +70,7 @@ namespace System.ObjectModel.DataProcessing.UI
 
         protected override Size ArrangeOverride(Size arrangeBounds)
         {
-            var result = base.ArrangeOverride(arrangeBounds);
-            return result;
+            return base.ArrangeOverride(arrangeBounds);
         }
         /// <summary>
         /// Follows TemplatedParent links only, not the visual or logical tree, so the grid is found

@@ -133,14 +133,12 @@ namespace System.ObjectModel.DataProcessing.UI
                     }
                 }
             }
-            var result = base.ArrangeOverride(arrangeBounds);
-            return result;
+            return base.ArrangeOverride(arrangeBounds);
         }
 
         protected override Size MeasureOverride(Size constraint)
         {
-            Size result = base.MeasureOverride(constraint);
-            return result;
+            return base.MeasureOverride(constraint);
         }
 
         public override void OnApplyTemplate()

@@ -27,7 +27,7 @@ namespace System.ObjectModel.DataProcessing.UI
     {
         #region ActualHeight
         private static readonly DependencyPropertyKey ActualHeightPropertyKey = DependencyProperty.RegisterReadOnly("ActualHeight", typeof(double), typeof(DataGridRowDefinition),
-                               new FrameworkPropertyMetadata((double)0x00));
+                               new FrameworkPropertyMetadata(0d));
         public static readonly DependencyProperty ActualHeightProperty = DataGridRowDefinition.ActualHeightPropertyKey.DependencyProperty;
         /// <summary>
         /// Returns the height last reported by the bound DataGridRow; it stays 0 until a row has
@@ -91,7 +91,7 @@ namespace System.ObjectModel.DataProcessing.UI
 
         public object Content
         {
-            get { return (object)GetValue(ContentProperty); }
+            get { return GetValue(ContentProperty); }
             set { SetValue(ContentProperty, value); }
         }
         #endregion
@@ -102,7 +102,7 @@ namespace System.ObjectModel.DataProcessing.UI
 
         public object Tag
         {
-            get { return (object)GetValue(TagProperty); }
+            get { return GetValue(TagProperty); }
             set { SetValue(TagProperty, value); }
         }
         #endregion

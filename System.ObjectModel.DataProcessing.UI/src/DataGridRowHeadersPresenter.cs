@@ -66,8 +66,7 @@ namespace System.ObjectModel.DataProcessing.UI
 
         protected override Size ArrangeOverride(Size arrangeBounds)
         {
-            var result = base.ArrangeOverride(arrangeBounds);
-            return result;
+            return base.ArrangeOverride(arrangeBounds);
         }
         /// <summary>
         /// Climbs TemplatedParent links only and returns the nearest DataGrid, or null when the

@@ -214,8 +214,7 @@ namespace System.ObjectModel.DataProcessing.UI
                 object item = e.AddedItems[0];
                 if (item is DateTime)
                 {
-                    DateTime dt = (DateTime)item;
-                    this.Value = dt;
+                    this.Value = (DateTime)item;
                 }
             }
         }
@@ -254,11 +253,7 @@ namespace System.ObjectModel.DataProcessing.UI
         /// </summary>
         protected override void OnLostFocus(RoutedEventArgs e)
         {
-            string txt = null;
-            if (this.Text != null)
-            {
-                txt = (this.Text.Clone() as string);
-            }
+            string txt = this.Text;
             if (txt != null)
             {
                 txt = txt.Replace(" ", "")
@@ -266,7 +261,7 @@ namespace System.ObjectModel.DataProcessing.UI
                 .Replace(",", "")
                 .Replace("_", "");
             }
-            var textted = !string.IsNullOrEmpty(txt) ? txt.Length > 0 : false;
+            var hasText = !string.IsNullOrEmpty(txt);
 
             base.OnLostFocus(e);
             // An empty or invalid entry is wiped on every loss of focus; the alert appears only
@@ -274,7 +269,7 @@ namespace System.ObjectModel.DataProcessing.UI
             if (this.Value == DateTime.MinValue)
             {
                 Clear();
-                if (textted)
+                if (hasText)
                 {
                     string fieldName = null;
                     if (!string.IsNullOrEmpty(FieldName))

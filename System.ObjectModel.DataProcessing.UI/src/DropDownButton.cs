@@ -15,7 +15,7 @@ namespace System.ObjectModel.DataProcessing.UI
    using System.Windows.Input;
 
    /// <summary>
-   /// Represent a button with a placemenet.
+   /// Represent a button with a placement.
    /// </summary>
    public class DropDownButton : ContentControl
    {
@@ -27,9 +27,9 @@ namespace System.ObjectModel.DataProcessing.UI
       /// The key is internal, so only this assembly can write IsButtonPressed, through its private
       /// setter.
       /// </summary>
-      internal static readonly DependencyPropertyKey IsPressedButtonPropertyKey =
+      internal static readonly DependencyPropertyKey IsButtonPressedPropertyKey =
           DependencyProperty.RegisterReadOnly("IsButtonPressed", typeof(bool), typeof(DropDownButton), new FrameworkPropertyMetadata());
-      public static readonly DependencyProperty IsButtonPressedProperty = IsPressedButtonPropertyKey.DependencyProperty;
+      public static readonly DependencyProperty IsButtonPressedProperty = IsButtonPressedPropertyKey.DependencyProperty;
       public static readonly DependencyPropertyKey IsDropDownButtonPressedPropertyKey =
           DependencyProperty.RegisterReadOnly("IsDropDownButtonPressed", typeof(bool), typeof(DropDownButton), new FrameworkPropertyMetadata(false));
       public static readonly DependencyProperty IsDropDownButtonPressedProperty = IsDropDownButtonPressedPropertyKey.DependencyProperty;
@@ -71,12 +71,12 @@ namespace System.ObjectModel.DataProcessing.UI
       }
 
       /// <summary>
-      /// Indicaesw if the button pressed.
+      /// Indicates if the button pressed.
       /// </summary>
       public bool IsButtonPressed
       {
          get { return (bool)GetValue(IsButtonPressedProperty); }
-         private set { SetValue(IsPressedButtonPropertyKey, value); }
+         private set { SetValue(IsButtonPressedPropertyKey, value); }
       }
 
       /// <summary>

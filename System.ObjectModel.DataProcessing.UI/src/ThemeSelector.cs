@@ -22,7 +22,7 @@ namespace System.ObjectModel.DataProcessing.UI
       /// </summary>
       public static void ApplyTheme(ThemeKind key)
       {
-         ResourceDictionary dictionary = default(ResourceDictionary);
+         ResourceDictionary dictionary;
          // Keys with no entry do nothing; a merged dictionary added later wins over earlier ones
          // for the same resource key.
          if (Themes.TryGetValue(key, out dictionary))
